@@ -1,7 +1,6 @@
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Timers;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.Helpers;
