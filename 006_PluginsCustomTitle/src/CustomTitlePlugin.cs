@@ -4,6 +4,7 @@ using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
 using System;
 using System.IO;
+using ManicTime.Api;
 using Path = System.IO.Path;
 
 namespace Plugins.CustomTitle;
@@ -33,7 +34,7 @@ public class CustomTitlePlugin : IDisposable
 
         // Migration runs before initialization so that a user's customized rules file from the old
         // data folder is moved into place before a default file could be written at the new path.
-        MigrateRulesFile(Path.Combine(snapshot.DataDir(), FolderName), this.customTitleRetreiver.GetLocalRulesFilePath());
+        MigrateRulesFile(Path.Combine(snapshot.DataDir(), FolderName, DefaultFiles.TitleRewriteRulesFileName), this.customTitleRetreiver.GetLocalRulesFilePath());
 
         InitializeRulesFile(this.customTitleRetreiver.GetLocalRulesFilePath());
 

@@ -158,7 +158,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
                             {
                                 DocumentGroupName = name,
                                 DocumentName = path ?? docName,
-                                DocumentType = DocumentType.WebSite
+                                DocumentType = DocumentType.Website
                             };
                             if (succeeded)
                             {
@@ -167,7 +167,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
                                 // the jump list again. After retries run out, the docName fallback
                                 // is cached.
                                 if (path == null)
-                                    if (!recentFileCache.CheckJumpListFileRetryExceeded(attempFailed: true))
+                                    if (!recentFileCache.CheckJumpListFileRetryExceeded(incrementCounter: true))
                                         return document;
                                 recentFileCache.Cache(application, document);
                             }
@@ -179,7 +179,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
                         {
                             DocumentGroupName = name,
                             DocumentName = docName,
-                            DocumentType = DocumentType.WebSite
+                            DocumentType = DocumentType.Website
                         };
                         recentFileCache.Cache(application, result);
                         return result;

@@ -84,6 +84,26 @@ namespace Finkit.ManicTime.Shared.Helpers
             candidates.Any(c => string.Equals(value, c, StringComparison.OrdinalIgnoreCase));
     }
 
+    public static class IOHelper
+    {
+        /// <summary>Runs the action, trying again a few times while the file is busy.</summary>
+        public static void PerformIOActionWithRetry(Action action)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    action();
+                    return;
+                }
+                catch (System.IO.IOException) when (attempt < 5)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
+        }
+    }
+
     public static class UriParserHelper
     {
         /// <summary>The absolute URI that the text holds, or null.</summary>

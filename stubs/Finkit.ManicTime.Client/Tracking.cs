@@ -54,6 +54,29 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public int CallOrder { get; set; }
     }
 
+    /// <summary>A document that the host remembers for a window for a short while.</summary>
+    public class DocumentCache
+    {
+        private static readonly TimeSpan Lifetime = TimeSpan.FromSeconds(30);
+        private readonly ApplicationInfo application;
+        private readonly DateTime created = DateTime.UtcNow;
+
+        public DocumentCache(ApplicationInfo applicationInfo, DocumentInfo documentInfo, DocumentCacheOption option)
+        {
+            application = applicationInfo;
+            Document = documentInfo;
+        }
+
+        public DocumentInfo Document { get; }
+
+        public bool IsUpToDate() => DateTime.UtcNow - created < Lifetime;
+
+        /// <summary>True for the same process and window title.</summary>
+        public bool IsMatch(ApplicationInfo applicationInfo) =>
+            applicationInfo.ProcessName == application.ProcessName && applicationInfo.ProcessId == application.ProcessId &&
+            applicationInfo.WindowTitle == application.WindowTitle;
+    }
+
     public interface IApplicationStatusProvider
     {
         ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle);

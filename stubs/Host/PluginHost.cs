@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -38,6 +39,10 @@ public sealed class PluginHost : IDisposable
         };
         IServiceCollection services = new ServiceCollection();
         services.AddSingleton(context);
+        services.AddSingleton(new GlobalAppSettings(new Dictionary<string, string>(options.Settings)
+        {
+            [GlobalAppSettings.DataDirSettingName] = options.DataDir
+        }));
 
         var types = pluginAssembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }).ToArray();
         foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t)))
