@@ -33,7 +33,7 @@ internal sealed class StringResources
 		private EmbeddedStringTable()
 		{
 			// The whole stream is read when the single instance is created, on first lookup.
-			Stream stream = u.ef(Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder(0)));
+			Stream stream = ResourceDecoder.Unwrap(Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder(0)));
 			long length = stream.Length;
 			BinaryReader reader = new BinaryReader(stream);
 			strings = new Dictionary<int, string>();

@@ -39,6 +39,7 @@ public sealed class PluginHost : IDisposable
         };
         IServiceCollection services = new ServiceCollection();
         services.AddSingleton(context);
+        services.AddLogging();
         services.AddSingleton(new GlobalAppSettings(new Dictionary<string, string>(options.Settings)
         {
             [GlobalAppSettings.DataDirSettingName] = options.DataDir
@@ -120,7 +121,7 @@ public sealed class PluginHost : IDisposable
         }
         catch (Exception ex)
         {
-            ApplicationLog.WriteError("{0} failed: {1}", service.GetType().Name, ex.Message);
+            ApplicationLog.WriteError("{0} failed: {1}", service.GetType().Name, ex.GetBaseException().Message);
             return default;
         }
     }

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Runtime.Versioning;
 using UIAComWrapper;
-using Plugins.Common;
 
 namespace ManicTime.Client.Plugins.WindowsMediaPlayer;
 
