@@ -15,6 +15,9 @@ public static class TestHost
 
     private static readonly Lazy<PluginHost> host = new(() =>
     {
+        // Calendar times are checked in UTC.
+        Environment.SetEnvironmentVariable("TZ", "UTC");
+        TimeZoneInfo.ClearCachedData();
         Environment.SetEnvironmentVariable("HOME", Home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Home, "data")).FullName);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Home, "config")).FullName);
@@ -23,6 +26,18 @@ public static class TestHost
     });
 
     public static PluginHost Instance => host.Value;
+
+    public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
+
+    /// <summary>A free port on 127.0.0.1.</summary>
+    public static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
 
     public static ApplicationInfo Window(string process, string title, int? id = null, int? major = null) =>
         new() { ProcessName = process, WindowTitle = title, ProcessId = id, ProductMajorPart = major };

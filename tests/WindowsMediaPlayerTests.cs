@@ -1,4 +1,3 @@
-using Plugins.Socket;
 using Xunit;
 using static Tests.TestHost;
 
@@ -9,14 +8,13 @@ public class WindowsMediaPlayerTests
     [Fact]
     public void Track_MediaPlayerWindow_LogsTheHiddenStrings_AndTheOtherRetrieversAnswer()
     {
-        _ = Instance;
-        DocumentSocketServer.DocumentCacheById[4501] = new BrowserMessage { Url = "https://media.example/song" };
+        CustomTitleTests.SetRules("wmplayer|^(.*) - Media Player$");
         string? name = null;
 
-        var log = Log(() => name = Instance.Track(Window("wmplayer", "Song", 4501, 12)).Document?.DocumentName);
+        var log = Log(() => name = Instance.Track(Window("wmplayer", "Song - Media Player", 4501, 12)).Document?.DocumentName);
 
         Assert.Contains("WindowsMediaPlayerRetreiver failed: The embedded string table is hidden", log);
         Assert.Contains("WindowsMediaPlayerLegacyRetreiver failed: The embedded string table is hidden", log);
-        Assert.Equal("https://media.example/song", name);
+        Assert.Equal("Song", name);
     }
 }

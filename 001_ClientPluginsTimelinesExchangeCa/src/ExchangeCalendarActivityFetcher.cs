@@ -1,26 +1,15 @@
 using System.Collections;
+using System;
 using System.Collections.Generic;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Client.Themes;
 using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Helpers;
-using Finkit.ManicTime.Plugins.SearchQueries;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Apps;
-using Finkit.ManicTime.Shared.DataAccess;
-using Finkit.ManicTime.Shared.Entities.Roles;
-using Finkit.ManicTime.Shared.ManicTimeGrammar;
-using Finkit.ManicTime.Shared.ManicTimeGrammar.v20.Days;
-using Finkit.ManicTime.Shared.ManicTimeGrammar.v20.Items;
-using Finkit.ManicTime.Shared.Time;
-using ManicTime.Office365Calendar;
-using Date = Finkit.ManicTime.Shared.ManicTimeGrammar.v20.Items.Date;
+using Finkit.ManicTime.Shared.DayStartShifting;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -48,28 +37,30 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, DefaultNodeBehavior defaultNodeBehavior)
         {
-            // Dates arrive as ints and are wrapped as LocalDate; the configured local day start
-            // time is passed along so the service can decide which calendar day an event belongs
-            // to.
-            foreach (var activity in _office365CalenderService.GetCalendarActivities(timeline.GetPluginTimeline<ExchangeCalendarTimeline>(), new LocalDate(startDate), new LocalDate(endDate),
-                _globalAppSettings.LocalDayStartTime))
+            // Dates arrive as day numbers; each day is imported on its own, from the configured
+            // local day start time, so the importer can decide which day an event belongs to.
+            for (var day = startDate; day <= endDate; day++)
             {
-                // A new Group is created for every event, so two events with the same group name
-                // still get separate Group objects.
-                var group = _timelineEntityFactory.Create<Group>(timeline);
-                group.Name = activity.Group;
-                Activity pluginActivity = _timelineEntityFactory.Create<Activity>(timeline);
-                pluginActivity.StartTime = activity.StartTime;
-                pluginActivity.EndTime = activity.EndTime;
-                // The group goes in Tag, not in a separate field, so whatever reads this activity
-                // must take the group from Tag.
-                pluginActivity.Tag = group;
-                pluginActivity.Name = activity.Activity;
-
                 // Yield keeps this lazy: the calendar service is not queried until the caller
                 // enumerates, and a failure surfaces during enumeration rather than at the call.
-                yield return pluginActivity;
+                foreach (var activity in GetEvents(timeline, day.AsStartDateTime(_globalAppSettings.LocalDayStartTime),
+                    day.AsEndDateTime(_globalAppSettings.LocalDayStartTime), _timelineEntityFactory, _credentials, _office365CalenderService, _iIpe, _globalAppSettings))
+                    yield return activity;
             }
+        }
+
+        /// <summary>
+        /// The importer's activities for the timeline between from and to, with the credentials
+        /// that the timeline saved loaded before the token is checked.
+        /// </summary>
+        internal static Activity[] GetEvents(Timeline timeline, DateTime from, DateTime to, ITimelineEntityFactory timelineEntityFactory,
+            Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+        {
+            var exchangeTimeline = timeline.GetPluginTimeline<ExchangeCalendarTimeline>();
+            if (exchangeTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            return ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => timelineEntityFactory.Create<Group>(timeline),
+                () => timelineEntityFactory.Create<Activity>(timeline), from, to, office365CalenderService, iIpe.Decrypt, globalAppSettings.LocalDayStartTime);
         }
     }
 }

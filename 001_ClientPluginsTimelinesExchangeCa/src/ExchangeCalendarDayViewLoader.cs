@@ -2,27 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Client.Themes;
 using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Helpers;
-using Finkit.ManicTime.Plugins.SearchQueries;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Apps;
-using Finkit.ManicTime.Shared.DataAccess;
-using Finkit.ManicTime.Shared.Entities.Roles;
 using Finkit.ManicTime.Shared.Helpers;
-using Finkit.ManicTime.Shared.ManicTimeGrammar;
-using Finkit.ManicTime.Shared.ManicTimeGrammar.v20.Days;
-using Finkit.ManicTime.Shared.ManicTimeGrammar.v20.Items;
-using Finkit.ManicTime.Shared.Time;
-using ManicTime.Office365Calendar;
-using Date = Finkit.ManicTime.Shared.ManicTimeGrammar.v20.Items.Date;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -61,20 +49,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     {
                         var activities = new List<Activity>();
 
-                        // From and to times are reduced to LocalDate, so only their dates matter
-                        // here; the day start setting is passed along as in the activity fetcher.
-                        foreach (var a in _office365CalenderService.GetCalendarActivities(timeline.GetPluginTimeline<ExchangeCalendarTimeline>(), new LocalDate(fromLocalTime),
-                            new LocalDate(toLocalTime), _globalAppSettings.LocalDayStartTime))
-                        {
-                            var group = _timelineEntityFactory.Create<Group>(timeline);
-                            group.Name = a.Group;
-                            Activity pluginActivity = _timelineEntityFactory.Create<Activity>(timeline);
-                            pluginActivity.StartTime = a.StartTime;
-                            pluginActivity.EndTime = a.EndTime;
-                            pluginActivity.Tag = group;
-                            pluginActivity.Name = a.Activity;
-                            activities.Add(pluginActivity);
-                        }
+                        // The day start setting is passed along as in the activity fetcher.
+                        activities.AddRange(ExchangeCalendarActivityFetcher.GetEvents(timeline, fromLocalTime, toLocalTime, _timelineEntityFactory,
+                            _credentials, _office365CalenderService, _iIpe, _globalAppSettings));
 
                         // The result carries no folders and null for the last argument; the events
                         // are copied into an array here.

@@ -5,7 +5,6 @@ using Exchange365WS;
 using Finkit.ManicTime.Client.PluginManagement;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
-using Finkit.ManicTime.Server.Plugins;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Reporting.ActivityReport;
@@ -35,7 +34,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             if (timeline.Properties.TryGetValue("UserName", out var userName))
             {
-                if (timeline.Properties.TryGetValue(nameof(ExchangeCalendarSettings.EmailAddress), out var emailAddress))
+                if (timeline.Properties.TryGetValue(nameof(Office365CalendarSettings.EmailAddress), out var emailAddress))
                 {
                     // The fetch window is widened by one day on each side, so events that start
                     // before the day or end after it still come back. Clipping to from/to happens

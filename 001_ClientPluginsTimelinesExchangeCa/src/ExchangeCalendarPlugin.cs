@@ -1,6 +1,5 @@
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using Finkit.ManicTime.Client;
-using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.PluginManagement;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.DayView;
@@ -37,8 +36,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             timelineTypeRegistry.RegisterTimeline(timelineType);
 
             timelineTypeRegistry.RegisterTimelineFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () =>
-                new ExchangeCalendarTimeline(timelineType: timelineType, timelineName: "Exchange calendar",
-                    imageUriStr: "pack://application:,,,/ExchangeCalendar;component/Resources/ExchangeCalendarIcon.png", getDisplayName: timeline => timeline.TimelineType.GetDefaultDisplayName()));
+                new ExchangeCalendarTimeline(timelineType: timelineType, typeName: ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
+                    genericTypeName: null, getDefaultDisplayName: timeline => timeline.TimelineType.GetDefaultDisplayName()));
             // Entities are single-group activities, which match the Activity objects that the
             // importer produces.
             timelineTypeRegistry.RegisterTimelineEntityFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,

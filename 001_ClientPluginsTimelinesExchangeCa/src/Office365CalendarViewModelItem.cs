@@ -29,7 +29,7 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
 			{
 				isChecked = value;
 				// The property name comes from the resource table rather than a literal.
-				OnPropertyChanged(ResourceStrings.GetString(15245));
+				OnPropertyChanged(StringLookup.GetString(15245));
 			}
 		}
 	}
@@ -45,7 +45,7 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
 			if (id != value)
 			{
 				id = value;
-				OnPropertyChanged(ResourceStrings.GetString(14374));
+				OnPropertyChanged(StringLookup.GetString(14374));
 			}
 		}
 	}
@@ -61,7 +61,7 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
 			if (name != value)
 			{
 				name = value;
-				OnPropertyChanged(ResourceStrings.GetString(14351));
+				OnPropertyChanged(StringLookup.GetString(14351));
 			}
 		}
 	}
@@ -77,7 +77,7 @@ public class Office365CalendarViewModelItem : INotifyPropertyChanged
 			if (calendarColor != value)
 			{
 				calendarColor = value;
-				OnPropertyChanged(ResourceStrings.GetString(14360));
+				OnPropertyChanged(StringLookup.GetString(14360));
 			}
 		}
 	}

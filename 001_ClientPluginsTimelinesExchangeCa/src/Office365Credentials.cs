@@ -58,7 +58,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 			AccessToken = timeline.AccessToken;
 			// Each element is cast to a byte, so values above 255 keep only their low 8 bits.
-			SerializedTokenCache = timeline.SerializedTokenCache.Select(x => (byte)x).ToArray();
+			SerializedTokenCache = timeline.SerializedTokenCache?.Select(x => (byte)x).ToArray();
 			SerializedTokenCacheFormat = timeline.SerializedTokenCacheFormat;
 		}
 	}

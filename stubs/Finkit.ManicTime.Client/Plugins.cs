@@ -20,5 +20,13 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
 
         /// <summary>The folder where a part keeps its user content.</summary>
         public string ContentDir { get; set; } = "";
+
+        public PluginSpec? Spec { get; set; }
+    }
+
+    /// <summary>What the host knows of a loaded plug-in.</summary>
+    public class PluginSpec
+    {
+        public string Name { get; set; } = "";
     }
 }

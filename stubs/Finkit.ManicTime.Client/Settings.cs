@@ -16,6 +16,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
     public class GlobalAppSettings
     {
         public const string DataDirSettingName = "DataDir";
+        public const string DayStartTimeSettingName = "DayStartTime";
 
         private readonly Dictionary<string, string> values;
         private event Action<IGlobalAppSettingsSnapshot>? Changed;
@@ -24,6 +25,9 @@ namespace Finkit.ManicTime.Shared.AppSettings
         {
             this.values = new Dictionary<string, string>(values);
         }
+
+        /// <summary>When the user's day starts.</summary>
+        public TimeSpan LocalDayStartTime => GetSnapshot().Get<TimeSpan?>(DayStartTimeSettingName) ?? TimeSpan.Zero;
 
         public IGlobalAppSettingsSnapshot GetSnapshot()
         {

@@ -5,6 +5,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Client.PluginManagement;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
@@ -28,6 +40,8 @@ public sealed class PluginHost : IDisposable
 
     public List<object> Plugins { get; } = new();
 
+    public TimelineRegistry Registry { get; } = new();
+
     public IServiceProvider Services => provider;
 
     public PluginHost(Assembly pluginAssembly, HostOptions options)
@@ -40,12 +54,20 @@ public sealed class PluginHost : IDisposable
         IServiceCollection services = new ServiceCollection();
         services.AddSingleton(context);
         services.AddLogging();
+        services.AddSingleton(Registry);
+        services.AddSingleton<ITimelineTypeRegistry>(Registry);
+        services.AddSingleton<ISourceTypeRegistry>(Registry);
+        services.AddSingleton<ITimelineFactory>(Registry);
+        services.AddSingleton<ITimelineEntityFactory>(Registry);
+        services.AddSingleton<ITranslator, Translator>();
+        services.AddSingleton<IPE, ProtectedValues>();
+        services.AddSingleton<TimelinesMessageClient>();
         services.AddSingleton(new GlobalAppSettings(new Dictionary<string, string>(options.Settings)
         {
             [GlobalAppSettings.DataDirSettingName] = options.DataDir
         }));
 
-        var types = pluginAssembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }).ToArray();
+        var types = LoadableTypes(pluginAssembly).Where(t => t is { IsClass: true, IsAbstract: false }).ToArray();
         foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t)))
         {
             try
@@ -66,8 +88,17 @@ public sealed class PluginHost : IDisposable
             }
         }
 
+        var pluginTypes = types.Where(t => t.GetCustomAttribute<PluginAttribute>() != null).ToArray();
+        // A plug-in class may ask for a factory, Func<T>, of any registered T.
+        foreach (var factory in pluginTypes.SelectMany(t => t.GetConstructors()).SelectMany(c => c.GetParameters())
+                     .Select(p => p.ParameterType).Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Func<>)).Distinct())
+        {
+            var create = typeof(PluginHost).GetMethod(nameof(Factory), BindingFlags.NonPublic | BindingFlags.Static)!.MakeGenericMethod(factory.GetGenericArguments());
+            services.AddSingleton(factory, sp => create.Invoke(null, [sp])!);
+        }
+
         provider = services.BuildServiceProvider();
-        foreach (var type in types.Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+        foreach (var type in pluginTypes)
         {
             try
             {
@@ -79,6 +110,21 @@ public sealed class PluginHost : IDisposable
             }
         }
     }
+
+    /// <summary>The assembly's types; those that need a framework this machine lacks (WPF views) are left out.</summary>
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException ex)
+        {
+            return ex.Types.OfType<Type>();
+        }
+    }
+
+    private static Func<T> Factory<T>(IServiceProvider services) where T : notnull => services.GetRequiredService<T>;
 
     private void Fail(Type type, Exception ex)
     {
@@ -123,6 +169,45 @@ public sealed class PluginHost : IDisposable
         {
             ApplicationLog.WriteError("{0} failed: {1}", service.GetType().Name, ex.GetBaseException().Message);
             return default;
+        }
+    }
+
+    /// <summary>A timeline of a registered type, built by its factory from a JSON file of its properties.</summary>
+    public Timeline LoadTimeline(string path)
+    {
+        var json = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(path), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })!;
+        var type = (string)json["TimelineType"]!;
+        var timeline = Registry.Create(type, type);
+        timeline.SourceTypeName = (string?)json["SourceTypeName"] ?? type;
+        timeline.DisplayName = (string?)json["DisplayName"] ?? Path.GetFileNameWithoutExtension(path);
+        foreach (var (name, value) in (JObject?)json["Properties"] ?? new JObject())
+            timeline.Properties[name] = value is JValue plain ? plain.Value : value;
+        return timeline;
+    }
+
+    /// <summary>What the timeline's day-view loader gives for the days, or the error it reports.</summary>
+    public (Activity[] Activities, Exception? Error) DayView(Timeline timeline, int fromDay, int toDay)
+    {
+        var shift = Services.GetRequiredService<GlobalAppSettings>().GetSnapshot().GetDayStartShift();
+        var done = new TaskCompletionSource<(Activity[], Exception?)>();
+        Registry.DayViewLoaders[timeline.SourceTypeName!].BeginLoad(new Dictionary<Timeline, object?> { [timeline] = null },
+            fromDay.AsStartDateTime(shift), toDay.AsEndDateTime(shift),
+            (results, error) => done.TrySetResult((results?.GetValueOrDefault(timeline)?.Activities ?? [], error)));
+        return done.Task.WaitAsync(TimeSpan.FromMinutes(2)).Result;
+    }
+
+    /// <summary>What the timeline's activity fetcher gives for the days, up to the error it throws.</summary>
+    public (Activity[] Activities, Exception? Error) Fetch(Timeline timeline, int fromDay, int toDay)
+    {
+        var activities = new List<Activity>();
+        try
+        {
+            activities.AddRange(Registry.ActivityFetchers[timeline.TimelineType.Name].Enumerate(timeline, fromDay, toDay, null, DefaultNodeBehavior.Include));
+            return (activities.ToArray(), null);
+        }
+        catch (Exception ex)
+        {
+            return (activities.ToArray(), ex);
         }
     }
 

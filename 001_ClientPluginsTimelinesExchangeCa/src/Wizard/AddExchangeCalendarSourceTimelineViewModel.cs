@@ -194,12 +194,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 // An edited timeline is changed in place, so if this fails partway, the fields set
                 // before the failure stay set on State.EditedTimeline.
                 var timeline = State.EditedTimeline == null
-                ? (ExchangeCalendarTimeline)timelineFactory.Create(ExchangeCalendarPlugin.ExchangeCalendarSourceType, ExchangeCalendarPlugin.ExchangeCalendarSourceType)
+                ? (ExchangeCalendarTimeline)timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.SourceTypeName, ExchangeCalendarLoaderPluginConstants.SourceTypeName)
                 : (ExchangeCalendarTimeline)State.EditedTimeline;
 
                 if (State.EditedTimeline == null)
                 {
-                    timeline.SourceTypeName = ExchangeCalendarPlugin.ExchangeCalendarSourceType;
+                    timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
                 }
 
                 timeline.DisplayName = (string.IsNullOrEmpty(Title) ? Translation.Current["Exchange timeline"] : Title);
