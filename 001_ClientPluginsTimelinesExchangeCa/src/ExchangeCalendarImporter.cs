@@ -184,6 +184,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         continue;
                     }
                 }
+                else if (item.End.ToLocalTime() <= from || item.Start.ToLocalTime() >= to)
+                {
+                    // A timed item of the widened fetch window that lies outside [from, to] is left out.
+                    continue;
+                }
 
                 var activity = getNewActivity.Invoke();
                 activity.SourceId = item.ItemId.Id;

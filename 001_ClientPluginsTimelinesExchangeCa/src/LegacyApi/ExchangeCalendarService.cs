@@ -10,7 +10,8 @@ public class ExchangeCalendarService
 {
     public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
     {
-        var address = new Uri(@"https://legacy.ews.outlook.com/EWS/Exchange.asmx");
+        // The setting EXCHANGE_EWS_ADDRESS, from the environment, points it at another endpoint.
+        var address = new Uri(Environment.GetEnvironmentVariable("EXCHANGE_EWS_ADDRESS") ?? @"https://legacy.ews.outlook.com/EWS/Exchange.asmx");
         // Basic credentials are sent only over HTTPS transport security.
         var binding = new BasicHttpBinding { Security = { Mode = BasicHttpSecurityMode.Transport, Transport = { ClientCredentialType = HttpClientCredentialType.Basic } } };
         var epa = new EndpointAddress(address);
