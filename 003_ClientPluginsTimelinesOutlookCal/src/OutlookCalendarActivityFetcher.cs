@@ -8,8 +8,6 @@ using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
-using Finkit.ManicTime.Shared.ManicTimeGrammar;
-using Finkit.ManicTime.Shared.Time;
 using Finkit.ManicTime.Plugins;
 
 namespace ClientPlugins.Timelines.OutlookCalendar

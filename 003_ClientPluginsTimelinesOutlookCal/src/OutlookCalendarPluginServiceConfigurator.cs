@@ -1,5 +1,6 @@
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
+    using ClientPlugins.Timelines.OutlookCalendar.Wizard;
     using ManicTime;
     using Microsoft.Extensions.DependencyInjection;
 
@@ -11,6 +12,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             // Both are singletons, so every resolve in one container shares one loader and one
             // fetcher.
             services.AddSingleton<OutlookCalendarActivityFetcher>();
+            // Transient, so each wizard opening gets a fresh view model.
+            services.AddTransient<AddOutlookCalendarSourceTimelineViewModel>();
         }
     }
 }

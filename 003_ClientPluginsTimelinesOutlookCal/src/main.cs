@@ -209,12 +209,12 @@ public static class OutlookCalendarImporter
 				// The calendar's own group becomes the fallback for appointments in this calendar
 				// only; each following calendar replaces it.
 				outlookGroups.SetDefaultGroup(calendarGroup);
-				items.GetType().InvokeMember(ResourceStrings.GetString(16111), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, items, new object[2] { ResourceStrings.GetString(16096), false });
+				items.GetType().InvokeMember(StringLookup.GetString(16111), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, items, new object[2] { StringLookup.GetString(16096), false });
 				// Recurrence expansion is switched on after the sort, and before Find, so the
 				// search returns individual occurrences.
 				items.GetType().InvokeMember("IncludeRecurrences", BindingFlags.OptionalParamBinding | BindingFlags.SetProperty, null, items, new object[1] { true });
 				object foundItems = items.GetType().InvokeMember("Find", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, items, new object[1] { filter });
-				object appointment = foundItems.GetType().InvokeMember(ResourceStrings.GetString(16024), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, foundItems, null);
+				object appointment = foundItems.GetType().InvokeMember(StringLookup.GetString(16024), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, foundItems, null);
 				// Subject groups are cached per calendar, keyed by lowercased subject, so
 				// "Standup" and "standup" share one group, named after whichever came first.
 				Dictionary<string, Group> dictionary = new Dictionary<string, Group>();
@@ -228,7 +228,7 @@ public static class OutlookCalendarImporter
 					if ((!allDayEvent && dateTime <= to && dateTime2 >= from && dateTime < dateTime2) || (allDayEvent && DateTimeHelper.FromUnshiftedDateTime(dateTime) <= from.AsStartDate(dayStartShift)))
 					{
 						string subject = appointment.GetType().InvokeMember("Subject", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();
-						string location = appointment.GetType().InvokeMember(ResourceStrings.GetString(15959), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();
+						string location = appointment.GetType().InvokeMember(StringLookup.GetString(15959), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();
 						string organizer = appointment.GetType().InvokeMember("Organizer", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();
 						string globalAppointmentId = appointment.GetType().InvokeMember("GlobalAppointmentID", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();
 						string body = appointment.GetType().InvokeMember("Body", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();

@@ -2,7 +2,6 @@ using Finkit.ManicTime.Client.Main.Views;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common.Core;
 using Finkit.ManicTime.Common.Localization;
-using Finkit.ManicTime.Common.Settings;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
@@ -11,7 +10,6 @@ using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
-using Finkit.ManicTime.Shared.Settings.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -230,10 +228,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 OutlookCalendarTimeline timeline;
                 if (State.EditedTimeline == null)
                 {
-                    // The new timeline's type name is used for both factory arguments and for
-                    // SourceTypeName.
-                    timeline = (OutlookCalendarTimeline)timelineFactory.Create(nameof(OutlookCalendarTimeline), nameof(OutlookCalendarTimeline));
-                    timeline.SourceTypeName = nameof(OutlookCalendarTimeline);
+                    // The registered type name is used for both factory arguments and the source type
+                    // name for SourceTypeName.
+                    timeline = (OutlookCalendarTimeline)timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.TimelineTypeName);
+                    timeline.SourceTypeName = OutlookCalendarPlugin.SourceTypeName;
                 }
                 else
                 {
