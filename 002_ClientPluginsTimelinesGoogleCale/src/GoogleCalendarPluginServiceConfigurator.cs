@@ -1,5 +1,6 @@
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using ManicTime;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
@@ -22,6 +23,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			services.AddSingleton<GoogleCalendarImporter>();
 			services.AddSingleton<GoogleCalendarDayViewLoader>();
 			services.AddSingleton<GoogleCalendarActivityFetcher>();
+			// Transient, so each wizard opening gets a fresh view model.
+			services.AddTransient<AddGoogleCalendarTimelineViewModel>();
 		}
 	}
 }

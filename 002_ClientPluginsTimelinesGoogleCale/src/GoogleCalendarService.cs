@@ -5,12 +5,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
-using Oblatix.CyveTor.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Calendar.v3;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Util.Store;
-using CyveTor.GoogleCalendar;
+using ManicTime.GoogleCalendar;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
 

@@ -16,6 +16,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             set => this.Properties[nameof(GroupColor)] = value;
         }
 
+        /// <summary>The key of the timeline's sign-in in the token store.</summary>
+        public string TimelineKey
+        {
+            get => this.GetPropertyValueOrDefault<string>(nameof(TimelineKey));
+            set => this.Properties[nameof(TimelineKey)] = value;
+        }
+
         public string[] CalendarsToShow
         {
             // Null rather than an empty array when no calendars were stored.

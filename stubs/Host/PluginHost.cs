@@ -128,7 +128,7 @@ public sealed class PluginHost : IDisposable
 
     private void Fail(Type type, Exception ex)
     {
-        var reason = (ex is TargetInvocationException { InnerException: { } inner } ? inner : ex).Message;
+        var reason = ex.GetBaseException().Message;
         Failed[type.FullName!] = reason;
         ApplicationLog.WriteError("{0} failed to load: {1}", type.FullName!, reason);
     }

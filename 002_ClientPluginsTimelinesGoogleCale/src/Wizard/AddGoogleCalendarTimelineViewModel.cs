@@ -3,16 +3,16 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Helpers;
 using Google.Apis.Auth.OAuth2;
-using DelegateCommand = Oblatix.ManicTime.Client.Main.Views.DelegateCommand;
+using DelegateCommand = Finkit.ManicTime.Client.Main.Views.DelegateCommand;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
 
@@ -284,8 +284,8 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
                     return false;
 
                 // Тут создаётся и заполняется таймлайн
-                timeline = (GoogleCalendarTimeline)m_timelineFactory.Create("GoogleCalendar", "ManicTime/DateTimeTracker");
-                timeline.SourceTypeName = "GoogleCalendar";
+                timeline = (GoogleCalendarTimeline)m_timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, GoogleCalendarPlugin.TimelineTypeName);
+                timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
                 timeline.SourceAddress = "";
                 timeline.TimelineKey = m_serviceKey;
             }
