@@ -1,30 +1,30 @@
 // Stand-in of the host program's plug-in manager: it loads the parts of the plug-in assembly into one
 // container, as the host does, and asks the registered objects for their work.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Finkit.ManicTime.Client;
+using System.Threading.Tasks;
+using System;
 using Finkit.ManicTime.Client.PluginManagement;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Shared.DayStartShifting;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using System.Threading.Tasks;
 using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Client;
 using Finkit.ManicTime.Common.Core;
-using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Logging;
-using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
-using ManicTime;
+using Finkit.ManicTime.Shared.Plugins;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 
 namespace Host;
 
