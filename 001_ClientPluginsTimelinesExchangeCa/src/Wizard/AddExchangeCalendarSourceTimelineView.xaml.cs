@@ -12,7 +12,7 @@ public partial class AddExchangeCalendarSourceTimelineView : ViewControl
 	/// </summary>
 	public AddExchangeCalendarSourceTimelineView()
 	{
-		// Loads the XAML, which declares no content, so the layout comes from elsewhere.
+		// Loads the XAML: the name, interval, sign-in button and calendar list bound to the view model.
 		InitializeComponent();
 	}
 }
