@@ -340,7 +340,7 @@ public static class OutlookCalendarImporter
 			}
 			outlookApplication = Activator.CreateInstance(outlookType);
 			object session = outlookApplication.GetType().InvokeMember("Session", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, outlookApplication, Array.Empty<object>());
-			object folders = session.GetType().InvokeMember("GetNamespace", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, session, Array.Empty<object>());
+			object folders = session.GetType().InvokeMember("Folders", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, session, Array.Empty<object>());
 			List<OutlookCalendarFolder> list = new List<OutlookCalendarFolder>();
 			GetAllCalendarFolders(list, "", folders, 0);
 			Marshal.ReleaseComObject(session);
@@ -372,11 +372,11 @@ public static class OutlookCalendarImporter
 				// Default item type 1 marks a calendar folder.
 				if ((int)itemType == 1)
 				{
-					object storeId = folder.GetType().InvokeMember("StoreID", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, folder, Array.Empty<object>());
+					object entryId = folder.GetType().InvokeMember("EntryID", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, folder, Array.Empty<object>());
 					list.Add(new OutlookCalendarFolder
 					{
 						Name = ((string.IsNullOrEmpty(prefix)) ? folderPath.ToString() : (prefix + " / " + ((folderPath != null) ? folderPath.ToString() : null))),
-						Id = storeId.ToString()
+						Id = entryId.ToString()
 					});
 				}
 				object subFolders = folder.GetType().InvokeMember("Folders", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, folder, Array.Empty<object>());

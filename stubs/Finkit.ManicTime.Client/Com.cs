@@ -1,5 +1,5 @@
-// Stand-in of the host SDK's COM helpers. There is no COM on this machine: GetActiveObject answers as
-// Windows does when no such application runs.
+// Stand-in of the host SDK's COM helpers. GetActiveObject asks COM for the running object of a ProgID;
+// where there is no COM (ole32/oleaut32 cannot be loaded) that call throws.
 using System;
 using System.Dynamic;
 using System.Reflection;
@@ -9,11 +9,19 @@ namespace Finkit.ManicTime.Common.Win32.COM
 {
     public static class MarshalEx
     {
-        private const int MkEUnavailable = unchecked((int)0x800401E3);
-
         /// <summary>The running instance of the application registered under progId.</summary>
-        public static object GetActiveObject(string progId) =>
-            throw new COMException($"No running instance of {progId} (MK_E_UNAVAILABLE)", MkEUnavailable);
+        public static object GetActiveObject(string progId)
+        {
+            CLSIDFromProgID(progId, out var clsid);
+            GetActiveObject(ref clsid, IntPtr.Zero, out var runningObject);
+            return runningObject;
+        }
+
+        [DllImport("ole32.dll", CharSet = CharSet.Unicode, PreserveSig = false)]
+        private static extern void CLSIDFromProgID(string progId, out Guid clsid);
+
+        [DllImport("oleaut32.dll", PreserveSig = false)]
+        private static extern void GetActiveObject(ref Guid clsid, IntPtr reserved, [MarshalAs(UnmanagedType.IUnknown)] out object runningObject);
     }
 
     public static class ReflectionDynamicWrapperExtension
