@@ -89,8 +89,7 @@ public sealed class EwsStandIn : IAsyncDisposable
             .ToArray();
         return new XElement(M + "FindItemResponseMessage", new XAttribute("ResponseClass", "Success"),
             new XElement(M + "ResponseCode", "NoError"),
-            new XElement(M + "RootFolder", new XAttribute("TotalItemsInView", items.Length), new XAttribute("IncludesLastItemInRange", "true"),
-                new XElement(T + "Items", items)));
+            new XElement(M + "RootFolder", new XElement(T + "Items", items)));
     }
 
     private static DateTime Utc(JToken time) => DateTime.Parse((string)time!, null, System.Globalization.DateTimeStyles.AdjustToUniversal);

@@ -7,10 +7,11 @@ using UIAComWrapper;
 namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.AutomationTracking
 {
     /// <summary>One step of a path: a child element of the control type, with the name when one is given.</summary>
-    public class AutomationNodeRule(ControlType controlType, string? name)
+    public class AutomationNodeRule
     {
-        public ControlType ControlType { get; } = controlType;
-        public string? Name { get; } = name;
+        public AutomationNodeRule(ControlType controlType, string? name) => ControlType = controlType;
+
+        public ControlType ControlType { get; }
     }
 
     /// <summary>Walks from a window through the rules' elements to the last one and reads its text.</summary>

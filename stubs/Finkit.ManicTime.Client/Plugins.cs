@@ -27,6 +27,5 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
     /// <summary>What the host knows of a loaded plug-in.</summary>
     public class PluginSpec
     {
-        public string Name { get; set; } = "";
     }
 }

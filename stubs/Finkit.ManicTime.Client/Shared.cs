@@ -32,7 +32,6 @@ namespace Finkit.ManicTime.Shared
 
         public TValue this[TKey key]
         {
-            get => TryGet(key, out var value) ? value : throw new KeyNotFoundException(key.ToString());
             set
             {
                 lock (order)

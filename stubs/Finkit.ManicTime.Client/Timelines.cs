@@ -15,37 +15,36 @@ using Newtonsoft.Json.Linq;
 
 namespace Finkit.ManicTime.Plugins.Timelines
 {
-    public class TimelineType(string name, Func<string> getDefaultDisplayName, PluginSpec? pluginSpec)
+    public class TimelineType
     {
-        public string Name { get; } = name;
+        private readonly Func<string> getDefaultDisplayName;
 
-        public PluginSpec? PluginSpec { get; } = pluginSpec;
+        public TimelineType(string name, Func<string> getDefaultDisplayName, PluginSpec? pluginSpec)
+        {
+            Name = name;
+            this.getDefaultDisplayName = getDefaultDisplayName;
+        }
 
-        public bool AllowMultipleInstances { get; private set; }
+        public string Name { get; }
 
         public string GetDefaultDisplayName() => getDefaultDisplayName();
 
-        public TimelineType WithAllowMultipleInstances()
-        {
-            AllowMultipleInstances = true;
-            return this;
-        }
+        public TimelineType WithAllowMultipleInstances() => this;
     }
 
     /// <summary>A timeline; a part keeps its settings in the property bag, which the host saves with it.</summary>
-    public class Timeline(TimelineType timelineType, string? typeName, string? genericTypeName, Func<Timeline, string>? getDefaultDisplayName)
+    public class Timeline
     {
-        public TimelineType TimelineType { get; } = timelineType;
-        public string? TypeName { get; } = typeName;
-        public string? GenericTypeName { get; } = genericTypeName;
+        public Timeline(TimelineType timelineType, string? typeName, string? genericTypeName, Func<Timeline, string>? getDefaultDisplayName) =>
+            TimelineType = timelineType;
+
+        public TimelineType TimelineType { get; }
         public IDictionary<string, object?> Properties { get; } = new ConcurrentDictionary<string, object?>();
         public string? DisplayName { get; set; }
         public string? SourceTypeName { get; set; }
         public string? SourceAddress { get; set; }
         public TimeSpan UpdateInterval { get; set; }
         public object? Timestamp { get; set; }
-
-        public string GetDefaultDisplayName() => getDefaultDisplayName?.Invoke(this) ?? TimelineType.GetDefaultDisplayName();
 
         /// <summary>The property's value as T (a value read from a saved timeline is converted), or default.</summary>
         public T GetPropertyValueOrDefault<T>(string name) =>
@@ -109,7 +108,6 @@ namespace Finkit.ManicTime.Plugins.Folders
 {
     public class Folder
     {
-        public string? DisplayName { get; set; }
     }
 }
 
@@ -141,11 +139,11 @@ namespace Finkit.ManicTime.Common.Core
 
 namespace Finkit.ManicTime.Client.Views.DayView
 {
-    public class DayViewLoadResult(Activity[] activities, Folder[] folders, object? tag)
+    public class DayViewLoadResult
     {
-        public Activity[] Activities { get; } = activities;
-        public Folder[] Folders { get; } = folders;
-        public object? Tag { get; } = tag;
+        public DayViewLoadResult(Activity[] activities, Folder[] folders, object? tag) => Activities = activities;
+
+        public Activity[] Activities { get; }
     }
 
     /// <summary>Loads the activities that a day view shows for the given timelines.</summary>
@@ -160,8 +158,7 @@ namespace Finkit.ManicTime.Client.Plugins
 {
     public enum DefaultNodeBehavior
     {
-        Include,
-        Exclude
+        Include
     }
 
     /// <summary>Gives a timeline's activities for a range of days (day numbers, as DateOnly.DayNumber).</summary>
@@ -181,33 +178,17 @@ namespace Finkit.ManicTime.Client
 
 namespace Finkit.ManicTime.Client.PluginManagement
 {
-    public class SourceType(string name, Func<string> getDisplayName, int sortIndex)
+    public class SourceType
     {
-        public string Name { get; } = name;
-        public int SortIndex { get; } = sortIndex;
-        public string? HelpTopic { get; private set; }
-        public string? Icon32Path { get; private set; }
-        public Func<string>? GetDescription { get; private set; }
+        public SourceType(string name, Func<string> getDisplayName, int sortIndex) => Name = name;
 
-        public string GetDisplayName() => getDisplayName();
+        public string Name { get; }
 
-        public SourceType WithHelpTopic(string helpTopic)
-        {
-            HelpTopic = helpTopic;
-            return this;
-        }
+        public SourceType WithHelpTopic(string helpTopic) => this;
 
-        public SourceType WithIcon32Path(string icon32Path)
-        {
-            Icon32Path = icon32Path;
-            return this;
-        }
+        public SourceType WithIcon32Path(string icon32Path) => this;
 
-        public SourceType WithGetDescription(Func<string> getDescription)
-        {
-            GetDescription = getDescription;
-            return this;
-        }
+        public SourceType WithGetDescription(Func<string> getDescription) => this;
     }
 
     public interface ISourceTypeRegistry

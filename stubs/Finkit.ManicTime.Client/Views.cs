@@ -54,7 +54,6 @@ namespace Finkit.ManicTime.Client.Views
     public enum MessageButtons
     {
         Ok,
-        OkCancel,
         Cancel
     }
 

@@ -151,9 +151,6 @@ namespace Google.Apis.Calendar.v3.Data
     {
         [JsonProperty("background")]
         public string? Background { get; set; }
-
-        [JsonProperty("foreground")]
-        public string? Foreground { get; set; }
     }
 
     public class Colors

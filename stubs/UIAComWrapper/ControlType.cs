@@ -4,15 +4,13 @@ namespace UIAComWrapper
 {
     public sealed class ControlType
     {
-        public static readonly ControlType Custom = new("Custom");
-        public static readonly ControlType Edit = new("Edit");
-        public static readonly ControlType Group = new("Group");
-        public static readonly ControlType Pane = new("Pane");
+        public static readonly ControlType Custom = new();
+        public static readonly ControlType Edit = new();
+        public static readonly ControlType Group = new();
+        public static readonly ControlType Pane = new();
 
-        private ControlType(string programmaticName) => ProgrammaticName = programmaticName;
-
-        public string ProgrammaticName { get; }
-
-        public override string ToString() => ProgrammaticName;
+        private ControlType()
+        {
+        }
     }
 }
