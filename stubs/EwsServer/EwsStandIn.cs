@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 
@@ -40,6 +41,9 @@ public sealed class EwsStandIn : IAsyncDisposable
         app.MapPost("/EWS/Exchange.asmx", Answer);
         app.StartAsync().GetAwaiter().GetResult();
     }
+
+    /// <summary>Completes when the process is asked to stop (Ctrl-C or SIGTERM).</summary>
+    public Task WaitForShutdownAsync() => app.WaitForShutdownAsync();
 
     private async Task Answer(HttpContext context)
     {

@@ -57,12 +57,11 @@ public class Translator : ITranslator
     public string GetTranslation(string pluginResourceKey) => pluginResourceKey;
 }
 
+/// <summary>
+/// Stand-in of the host's protection of stored secrets. This host keeps no secret store: a stored
+/// value is kept as it is, and Decrypt gives it back.
+/// </summary>
 public class ProtectedValues : IPE
 {
-    /// <summary>
-    /// A stored secret is protected with a key of the user's account on the machine that saved it;
-    /// the stand-in has no such key and reads none.
-    /// </summary>
-    public string Decrypt(string protectedValue) =>
-        throw new NotSupportedException("The protected value can only be read with the key of the user who saved it, which this host does not have.");
+    public string Decrypt(string protectedValue) => protectedValue;
 }
