@@ -89,25 +89,25 @@ public class Office365Authentication
                 .Build();
 
             // Registered before GetAccountsAsync, which reads the cache; without it no saved
-            // account would be found.
+            // account would be found. The after-access handler captures the renewed cache.
             app.UserTokenCache.SetBeforeAccess(BeforeAccessNotification);
+            app.UserTokenCache.SetAfterAccess(AfterAccessNotification);
             var account = await app.GetAccountsAsync().ConfigureAwait(false);
             AuthenticationResult result = await app
                 .AcquireTokenSilent(AuthenticationConstants.GraphScopes, account.FirstOrDefault())
                 .ExecuteAsync();
 
-            app.UserTokenCache.SetAfterAccess(AfterAccessNotification);
             globalCredentials.SetGlobalCredentials(result, readerSerializedCacheBytes, MsalCacheFormat);
             app = null;
         }
         catch (Exception exc)
         {
             // Only a UI-required error falls back to interactive sign-in. Any other error is
-            // logged and swallowed, so the caller sees no exception.
+            // logged and passed on, so the caller does not go on with the old token.
             if (!(exc is MsalUiRequiredException))
             {
                 ApplicationLog.WriteError(exc);
-                return;
+                throw;
             }
             else {
                 await AuthenticateAsync(cancellationToken).ConfigureAwait(false);

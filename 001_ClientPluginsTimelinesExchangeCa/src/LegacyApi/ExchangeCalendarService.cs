@@ -15,7 +15,8 @@ public class ExchangeCalendarService
         // Basic credentials are sent only over HTTPS transport security.
         var binding = new BasicHttpBinding { Security = { Mode = BasicHttpSecurityMode.Transport, Transport = { ClientCredentialType = HttpClientCredentialType.Basic } } };
         var epa = new EndpointAddress(address);
-        var client = new ExchangeServicePortTypeClient(binding, epa);
+        // Closed when the call returns, so its channel is not left open.
+        using var client = new ExchangeServicePortTypeClient(binding, epa);
 
         client.ClientCredentials.UserName.UserName = username;
         client.ClientCredentials.UserName.Password = password;

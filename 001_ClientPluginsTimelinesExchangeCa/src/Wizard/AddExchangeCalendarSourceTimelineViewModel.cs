@@ -93,11 +93,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 }
 
                 shouldRefreshToken = true;
-                IsRefreshActionPerformed();
 
                 // While editing, the test button stays disabled unless the automatic refresh
                 // fails, when the catch block enables it again.
                 TestConnectionCommand.CanExecute = false;
+                IsRefreshActionPerformed();
             }
         }
 
@@ -282,12 +282,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
         protected override void OnCancel()
         {
-            if (cancellationTokenSource != null)
+            // Read once: the refresh's finally block may clear the field on another thread.
+            var source = cancellationTokenSource;
+            if (source != null)
             {
                 // Disposing right after Cancel is fine because the refresh only read the token;
                 // the finally block then drops the reference.
-                cancellationTokenSource.Cancel();
-                cancellationTokenSource.Dispose();
+                source.Cancel();
+                source.Dispose();
                 // The wizard closes only when a refresh was running; with none in flight, cancel
                 // does nothing here.
                 OnCloseRequested(MessageButtons.Cancel);
