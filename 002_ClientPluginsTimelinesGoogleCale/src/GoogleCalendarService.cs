@@ -81,7 +81,7 @@ public class GoogleCalendarService
         }
             
         
-        var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+        using var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
         var result = await GoogleApiService.GetCalendarEventsAsync(service, from, to, calendarIds, CalendarColors)
             .ConfigureAwait(false);
         return result;
@@ -89,7 +89,7 @@ public class GoogleCalendarService
         
     public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
     {
-        var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+        using var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
         var result = await GoogleApiService.GetCalendarListAsync(service);
         // Every calendar starts unchecked, so the caller must restore any saved selection.
         return result.Items.Select(GetCalendarListItem).ToArray();
@@ -97,7 +97,7 @@ public class GoogleCalendarService
         
     private async Task GetColorsWrapperAsync(string timelineKey)
     {
-        var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
+        using var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
         CalendarColors = await GoogleApiService.GetColorsAsync(service);
     }
         

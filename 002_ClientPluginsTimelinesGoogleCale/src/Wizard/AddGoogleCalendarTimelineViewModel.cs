@@ -147,7 +147,16 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
             Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ?
                 Translation.Current["DefaultNamePlaceHolder"] :
                 State.EditedTimeline.DisplayName;
-            await RefreshListAsync();
+            // Async void: an error loading the list is shown here, as no caller can catch it.
+            try
+            {
+                await RefreshListAsync();
+            }
+            catch (Exception ex)
+            {
+                Error = ex;
+                ConnectionStatusVisible = true;
+            }
         }
         // Authorization is offered only for new timelines; an existing one reuses its stored key,
         // loaded above.
@@ -299,7 +308,8 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
             // value.
             timeline.UpdateInterval = TimeSpan.FromMinutes(180);
 
-            var selectedCalendars = CalendarList.Where(c => c.IsChecked).ToArray();
+            // CalendarList is null when loading it failed; that counts as no calendar checked.
+            var selectedCalendars = CalendarList?.Where(c => c.IsChecked).ToArray() ?? [];
 
             // At least one calendar must be checked; with none, the timeline is neither added nor
             // updated and the error is shown with the status panel.
