@@ -210,10 +210,10 @@ public static class OutlookCalendarImporter
 				// only; each following calendar replaces it.
 				outlookGroups.SetDefaultGroup(calendarGroup);
 				items.GetType().InvokeMember(StringLookup.GetString(16111), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, items, new object[2] { StringLookup.GetString(16096), false });
-				// Recurrence expansion is switched on after the sort, and before Find, so the
-				// search returns individual occurrences.
+				// Recurrence expansion is switched on after the sort, and before Restrict, so the
+				// filtered collection holds individual occurrences.
 				items.GetType().InvokeMember("IncludeRecurrences", BindingFlags.OptionalParamBinding | BindingFlags.SetProperty, null, items, new object[1] { true });
-				object foundItems = items.GetType().InvokeMember("Find", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, items, new object[1] { filter });
+				object foundItems = items.GetType().InvokeMember("Restrict", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, items, new object[1] { filter });
 				object appointment = foundItems.GetType().InvokeMember(StringLookup.GetString(16024), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, foundItems, null);
 				// Subject groups are cached per calendar, keyed by lowercased subject, so
 				// "Standup" and "standup" share one group, named after whichever came first.
@@ -304,8 +304,9 @@ public static class OutlookCalendarImporter
 					// Each item is released before fetching the next, so only one appointment
 					// object is held at a time.
 					Marshal.ReleaseComObject(appointment);
-					appointment = foundItems.GetType().InvokeMember("FindNext", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, foundItems, null);
+					appointment = foundItems.GetType().InvokeMember("GetNext", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, foundItems, null);
 				}
+				Marshal.ReleaseComObject(foundItems);
 				Marshal.ReleaseComObject(items);
 				Marshal.ReleaseComObject(folder);
 			}

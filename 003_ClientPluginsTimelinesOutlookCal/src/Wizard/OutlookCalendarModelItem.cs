@@ -31,7 +31,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 if (this.outlookCalendarFolder != value)
                 {
                     this.outlookCalendarFolder = value;
-                    this.OnPropertyChanged("MicrosoftCalendar");
+                    this.OnPropertyChanged("OutlookCalendarFolder");
                 }
             }
         }
