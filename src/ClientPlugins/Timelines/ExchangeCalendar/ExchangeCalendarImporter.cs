@@ -29,7 +29,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// path, even if it also holds an access token. Throws when neither path applies.
         /// </summary>
         public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Group> getNewGroup, Func<Activity> getNewActivity,
-            DateTime from, DateTime to, Office365CalendarService office365CalenderService,
+            DateTime from, DateTime to, Office365CalendarService office365CalendarService,
             Func<string, string> decryptPassword, TimeSpan dayStartShift)
         {
             if (timeline.Properties.TryGetValue("UserName", out var userName))
@@ -46,14 +46,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             if (timeline.AccessToken is not null)
             {
-                var calendarsWithItemsTask = office365CalenderService.GetSelectedCalendarsWithItems(
+                var calendarsWithItemsTask = office365CalendarService.GetSelectedCalendarsWithItems(
                     from.AddDays(-1), to.AddDays(1), timeline).ToArrayAsync();
                 // Blocks on the async enumeration with .Result, because the method is synchronous.
                 var calendarsWithItems = calendarsWithItemsTask.Result;
-                var timezoneSetting = office365CalenderService.GetTimezoneSetting(timeline).Result;
+                var timezoneSetting = office365CalendarService.GetTimezoneSetting(timeline).Result;
                 // When no calendars are selected, every item goes into the single legacy-style
-                // group and calendar names are not shown. The flag name reads the other way round
-                // from how it is used.
+                // group and calendar names are not shown.
                 return GetActivities(getNewActivity, getNewGroup, calendarsWithItems, from, to,
                     dayStartShift, timezoneSetting,
                     timeline.SelectedCalendars.IsNullOrEmpty());
@@ -69,7 +68,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         private static Activity[] GetActivities(Func<Activity> getNewActivity, Func<Group> getNewGroup,
             CalendarWithItems[] calendarsWithItems, DateTime from, DateTime to,
-            TimeSpan dayStartShift, Office365TimeZone timezoneSetting, bool showCalendarName)
+            TimeSpan dayStartShift, Office365TimeZone timezoneSetting, bool hideCalendarName)
         {
             // Throws if the mailbox time zone id is not a system time zone id on this machine.
             var timezone = TimeZoneInfo.FindSystemTimeZoneById(timezoneSetting.TimeZone);
@@ -79,7 +78,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             {
                 // getNewGroup is called once per calendar, so every calendar gets its own group
                 // instance even when they are all formatted the same way.
-                var group = showCalendarName
+                var group = hideCalendarName
                     ? getNewGroup.Invoke().FormatGroupLegacy()
                     : getNewGroup.Invoke().FormatGroup(calendarWithItems.Calendar.Name, calendarWithItems.Calendar.Color);
 
@@ -121,8 +120,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     // inactive.
                     if (item.IsAllDay)
                     {
-                        activity.StartTime = (DateTimeOffset)from;
-                        activity.EndTime = (DateTimeOffset)to;
+                        activity.StartTime = from;
+                        activity.EndTime = to;
                         activity.IsActive = false;
                     }
                     else
@@ -144,7 +143,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             group.DisplayName = Resources.CalendarGroupName;
             group.DisplayKey = group.DisplayName;
             // The default calendar colour is also used in FormatGroup and in the legacy path.
-            group.Color = ColorHelper.RgbValuesToColor(84, 114, 191);
+            group.Color = Office365DefaultCalendarColor.Get();
             group.SourceId = Resources.CalendarGroupName;
             return group;
         }
@@ -154,7 +153,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             group.DisplayName = calendarName;
             group.DisplayKey = group.DisplayName;
             // Falls back to the default colour when the calendar has no colour.
-            group.Color = color != null ? color.ToRgb() : ColorHelper.RgbValuesToColor(84, 114, 191);
+            group.Color = color != null ? color.ToRgb() : Office365DefaultCalendarColor.Get();
             // The calendar name is the group's source id, so two calendars with the same name
             // share an id.
             group.SourceId = calendarName;
@@ -171,7 +170,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var group = getNewGroup.Invoke();
             group.DisplayName = Resources.CalendarGroupName;
             group.DisplayKey = group.DisplayName;
-            group.Color = ColorHelper.RgbValuesToColor(84, 114, 191);
+            group.Color = Office365DefaultCalendarColor.Get();
             group.SourceId = Resources.CalendarGroupName;
             for (int i = 0; i < calendarItems.Length; i++)
             {
@@ -203,8 +202,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(detailsDescription);
                 if (item.IsAllDayEvent)
                 {
-                    activity.StartTime = (DateTimeOffset)from;
-                    activity.EndTime = (DateTimeOffset)to;
+                    activity.StartTime = from;
+                    activity.EndTime = to;
                     activity.IsActive = false;
                 }
                 else

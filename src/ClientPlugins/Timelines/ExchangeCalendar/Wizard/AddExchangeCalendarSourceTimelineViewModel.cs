@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly ITimelineFactory timelineFactory;
         private readonly Office365Authentication authentication;
         private readonly Office365Credentials credentials;
-        readonly Office365CalendarService office365CalenderService;
+        readonly Office365CalendarService office365CalendarService;
 
         private bool shouldRefreshToken;
         private CancellationTokenSource cancellationTokenSource;
@@ -56,18 +56,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 OnPropertyChanged("Title");
             }
         }
-        public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService)
+        public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalendarService)
         {
             this.timelineFactory = timelineFactory;
             this.credentials = credentials;
             this.authentication = authentication;
-            this.office365CalenderService=office365CalenderService;
+            this.office365CalendarService=office365CalendarService;
             base.Name = Translation.Current["Exchange timeline"];
             Title = Translation.Current["Exchange timeline"];
             UpdateInterval = "30";
             base.HelpTopic = WebTopics.HelpAddExchangeTimeline;
             IsAuthSuccess = false;
-            TestConnectionCommand = new DelegateCommand(IsRefreshActionPerformed) { CanExecute = true };
+            TestConnectionCommand = new DelegateCommand(TestConnection) { CanExecute = true };
             ConnectionErrorHelpTopic = WebTopics.AuthenticationIssues;
         }
 
@@ -97,7 +97,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 // While editing, the test button stays disabled unless the automatic refresh
                 // fails, when the catch block enables it again.
                 TestConnectionCommand.CanExecute = false;
-                IsRefreshActionPerformed();
+                TestConnection();
             }
         }
 
@@ -105,7 +105,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         /// Async void because it is bound to a command and called from OnViewLoaded; every
         /// exception must be caught here, as none can reach a caller.
         /// </summary>
-        private async void IsRefreshActionPerformed()
+        private async void TestConnection()
         {
             Error = null;
             ConnectionStatusVisible = false;
@@ -136,7 +136,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 IsAuthSuccess = false;
                 ApplicationLog.WriteError(exception);
                 CalendarListVisible = false;
-                ((System.Windows.Threading.DispatcherObject)Application.Current).Dispatcher.Invoke(CanEnableTestConnection);
+                Application.Current.Dispatcher.Invoke(EnableTestConnection);
             }
             finally
             {
@@ -152,7 +152,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         {
             var editedTimeline = (ExchangeCalendarTimeline)State.EditedTimeline;
 
-            var calendarList = await office365CalenderService.GetCalendarViewModelItems();
+            var calendarList = await office365CalendarService.GetCalendarViewModelItems();
 
             CalendarList = calendarList;
             if (editedTimeline?.SelectedCalendars != null)
@@ -175,9 +175,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         {
 
             // Task.Run keeps the caller from blocking, but the work itself goes straight back to
-            // the UI thread in CanMoveToNextAsync, because it reads bound properties and shows a
+            // the UI thread in CanMoveToNextOnUiThread, because it reads bound properties and shows a
             // message box.
-            return Task.Run(CanMoveToNextAsync);
+            return Task.Run(CanMoveToNextOnUiThread);
         }
 
         private int GetColor()
@@ -235,10 +235,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
                 // If CalendarList is null because loading failed, this throws, and the catch
                 // reports it as an auth error.
-                var selectedCalendar = CalendarList.Where(a => a.IsChecked).ToArray();
+                var selectedCalendars = CalendarList.Where(a => a.IsChecked).ToArray();
                 // At least one calendar is required; the message is shown before the save, so no
                 // timeline is added or updated without a selection.
-                if (!selectedCalendar.Any())
+                if (!selectedCalendars.Any())
                 {
                     ViewHelper.ShowMessage(Application.Current.MainWindow, Translation.Current["Please select at least one calendar"],
                         Translation.Current["No Calendar Selected"], MessageButtons.Ok);
@@ -249,7 +249,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
                 NoCalendarsSelectedMessageVisible = false;
 
-                timeline.SelectedCalendars = selectedCalendar.Select(a => a.Id).ToArray();
+                timeline.SelectedCalendars = selectedCalendars.Select(a => a.Id).ToArray();
 
 
                 // Whether to add or update is decided from State.EditedTimeline, and the same test
@@ -296,17 +296,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             }
         }
 
-        private bool CanEnableTestConnection()
+        private bool EnableTestConnection()
         {
             TestConnectionCommand.CanExecute = true;
             return true;
         }
 
-        private bool CanMoveToNextAsync()
+        private bool CanMoveToNextOnUiThread()
         {
             // Dispatcher.Invoke blocks the pool thread until the UI-thread check finishes and
             // returns its result.
-            return ((System.Windows.Threading.DispatcherObject)Application.Current).Dispatcher.Invoke(CanMoveToNext);
+            return Application.Current.Dispatcher.Invoke(CanMoveToNext);
         }
 
         private bool CanMoveToNext()
