@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // Each day's window is bounded by the shifted day start, so an event past midnight
                 // can belong to the previous day; one fetch runs per day, lazily as the caller
                 // enumerates.
-                var googleCalendarEvents = googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)timeline).TimelineKey, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)timeline).CalendarsToShow, day.AsStartDateTime((TimeSpan)dayStartShift), day.AsEndDateTime((TimeSpan)dayStartShift));
+                var googleCalendarEvents = googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)timeline).TimelineKey, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)timeline).CalendarsToShow, day.AsStartDateTime(dayStartShift), day.AsEndDateTime(dayStartShift));
 
                 // Within a day, events are ordered by end time, latest first, to match the day
                 // order.

@@ -45,7 +45,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 					// Prefixing with the group id keeps source ids distinct when two calendars
 					// return the same event id.
 					activity.SourceId = $"{group.GroupId}_{calendarEvent.Id}";
-					activity.DisplayName = calendarEvent.Summary + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : " - " + calendarEvent.Location + "");
+					activity.DisplayName = calendarEvent.Summary + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : " - " + calendarEvent.Location);
 					activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(calendarEvent.Description);
 					activity.Group = group;
 					activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(calendarEvent.Description);

@@ -10,7 +10,7 @@ using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
-    [PluginAttribute]
+    [Plugin]
 	public class GoogleCalendarPlugin
 	{
 		/// <summary>

@@ -56,14 +56,13 @@ public class GoogleCalendarService
             var scope = new string[] { CalendarService.Scope.CalendarReadonly };
             // The timelineKey is the user key in the token store, so each timeline keeps its own
             // sign-in; a stored token skips the browser prompt.
-            var credentials = await GoogleWebAuthorizationBroker.AuthorizeAsync(
+            return await GoogleWebAuthorizationBroker.AuthorizeAsync(
                     clientSecret,
                     scope,
                     timelineKey,
                     cancellationToken,
                     fileDataStore)
                 .ConfigureAwait(false);
-            return credentials;
         }
         catch (ArgumentException)
         {
@@ -82,9 +81,8 @@ public class GoogleCalendarService
             
         
         using var service = await GetCalendarServiceAsync(timelineKey).ConfigureAwait(false);
-        var result = await GoogleApiService.GetCalendarEventsAsync(service, from, to, calendarIds, CalendarColors)
+        return await GoogleApiService.GetCalendarEventsAsync(service, from, to, calendarIds, CalendarColors)
             .ConfigureAwait(false);
-        return result;
     }
         
     public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
@@ -104,7 +102,7 @@ public class GoogleCalendarService
     /// <summary>
     /// The int is read as ARGB, so 0xFF3366CC gives A=255, R=0x33, G=0x66, B=0xCC.
     /// </summary>
-    private Color GetColorFromHex(int colorInt)
+    private Color GetColorFromArgb(int colorInt)
     {
         var color = System.Drawing.Color.FromArgb(colorInt);
         return Color.FromArgb(color.A, color.R, color.G, color.B);
@@ -117,13 +115,11 @@ public class GoogleCalendarService
         var credentials = await GetCredentialsAsync(timelineKey, CancellationToken.None);
             
         var applicationName = StringLookup.GetString(30177);
-        var service = new CalendarService(new Google.Apis.Services.BaseClientService.Initializer
+        return new CalendarService(new Google.Apis.Services.BaseClientService.Initializer
         {
             HttpClientInitializer = credentials,
             ApplicationName = applicationName
         });
-
-        return service;
     }
         
     private GoogleCalendarListItem GetCalendarListItem(CalendarListEntry calendarListEntry)
@@ -134,7 +130,7 @@ public class GoogleCalendarService
             Summary = calendarListEntry.Summary,
             Id = calendarListEntry.Id,
             Description = calendarListEntry.Description,
-            BackgroundColor = new SolidColorBrush(GetColorFromHex(ColorHelper.ToArgb(calendarListEntry.BackgroundColor))),
+            BackgroundColor = new SolidColorBrush(GetColorFromArgb(ColorHelper.ToArgb(calendarListEntry.BackgroundColor))),
         };
     }
 }

@@ -7,7 +7,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     /// Timeline whose settings live in the base Properties dictionary, keyed by property name, so
     /// they persist with the timeline.
     /// </summary>
-    public class GoogleCalendarTimeline : Finkit.ManicTime.Plugins.Timelines.Timeline
+    public class GoogleCalendarTimeline : Timeline
     {
         public int GroupColor
         {

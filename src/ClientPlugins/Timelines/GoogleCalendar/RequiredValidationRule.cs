@@ -7,7 +7,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     {
         public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
         {
-            var ex = new ValidationResult(true, null);
+            var result = new ValidationResult(true, null);
             if(value == null)
             {
                 value = string.Empty;
@@ -17,10 +17,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // whitespace passes.
             if(value.ToString().Length <= 0)
             {
-                ex = new ValidationResult(false, "Multi field required");
+                result = new ValidationResult(false, "Multi field required");
             }
 
-            return ex;
+            return result;
         }
 
     }

@@ -172,9 +172,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
         {
             cancellationTokenSource = new CancellationTokenSource();
 
-            var credentialsTask = AuthorizeAsync(cancellationTokenSource.Token);
-
-            await credentialsTask;
+            await AuthorizeAsync(cancellationTokenSource.Token);
         }
         catch (OperationCanceledException)
         {
@@ -292,7 +290,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
                 if (credential == null)
                     return false;
 
-                // Тут создаётся и заполняется таймлайн
+                // The new timeline is created and filled here.
                 timeline = (GoogleCalendarTimeline)m_timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, GoogleCalendarPlugin.TimelineTypeName);
                 timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
                 timeline.SourceAddress = "";
