@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             onLoadComplete(new[] { timeline }.ToDictionary(a => a, a => new DayViewLoadResult(OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars,
                                 outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline),
                                 fromLocalTime,
-                                toLocalTime, globalAppSettings.GetSnapshot().GetDayStartShift()), new Folder[0], null)), (Exception?)null);
+                                toLocalTime, globalAppSettings.GetSnapshot().GetDayStartShift()), new Folder[0], null)), null);
                         }
                         catch (Exception e)
                         {

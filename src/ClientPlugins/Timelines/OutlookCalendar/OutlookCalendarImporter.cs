@@ -165,13 +165,13 @@ public static class OutlookCalendarImporter
 					activeObject = MarshalEx.GetActiveObject("Outlook.Application");
 				}
 			}
-			catch (COMException ex2)
+			catch (COMException ex)
 			{
-				ApplicationLog.WriteError(ex2);
+				ApplicationLog.WriteError(ex);
 				activeObject = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
 			}
 			object session = activeObject.GetType().InvokeMember("Session", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, activeObject, Array.Empty<object>());
-			List<Activity> list = new List<Activity>();
+			List<Activity> activities = new List<Activity>();
 			OutlookGroups outlookGroups = new OutlookGroups();
 			object outlookNamespace = activeObject.GetType().InvokeMember("GetNamespace", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, activeObject, new object[1] { "MAPI" });
 			// Loading categories is best effort: a COM failure leaves the group list empty, so
@@ -217,15 +217,15 @@ public static class OutlookCalendarImporter
 				object appointment = foundItems.GetType().InvokeMember(StringLookup.GetString(16024), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod, null, foundItems, null);
 				// Subject groups are cached per calendar, keyed by lowercased subject, so
 				// "Standup" and "standup" share one group, named after whichever came first.
-				Dictionary<string, Group> dictionary = new Dictionary<string, Group>();
+				Dictionary<string, Group> subjectGroups = new Dictionary<string, Group>();
 				while (appointment != null)
 				{
-					DateTime dateTime = (DateTime)appointment.GetType().InvokeMember("Start", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null);
-					DateTime dateTime2 = (DateTime)appointment.GetType().InvokeMember("End", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null);
+					DateTime start = (DateTime)appointment.GetType().InvokeMember("Start", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null);
+					DateTime end = (DateTime)appointment.GetType().InvokeMember("End", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null);
 					bool allDayEvent = (bool)appointment.GetType().InvokeMember("AllDayEvent", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null);
 					// Timed items must overlap the range and have positive length. All-day items
 					// pass only when they start no later than the shifted start of the from day.
-					if ((!allDayEvent && dateTime <= to && dateTime2 >= from && dateTime < dateTime2) || (allDayEvent && DateTimeHelper.FromUnshiftedDateTime(dateTime) <= from.AsStartDate(dayStartShift)))
+					if ((!allDayEvent && start <= to && end >= from && start < end) || (allDayEvent && DateTimeHelper.FromUnshiftedDateTime(start) <= from.AsStartDate(dayStartShift)))
 					{
 						string subject = appointment.GetType().InvokeMember("Subject", BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();
 						string location = appointment.GetType().InvokeMember(StringLookup.GetString(15959), BindingFlags.OptionalParamBinding | BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, appointment, null).ToString();
@@ -245,16 +245,16 @@ public static class OutlookCalendarImporter
 						else
 						{
 							string groupName = subject;
-							if (!dictionary.ContainsKey(groupName.ToLower()))
+							if (!subjectGroups.ContainsKey(groupName.ToLower()))
 							{
 								Group subjectGroup = getNewGroup();
 								subjectGroup.DisplayName = groupName;
 								subjectGroup.DisplayKey = subjectGroup.DisplayName;
 								subjectGroup.Color = RandomColorGenerator.GetRandomColor(groupName);
 								subjectGroup.SourceId = groupName;
-								dictionary.Add(groupName.ToLower(), subjectGroup);
+								subjectGroups.Add(groupName.ToLower(), subjectGroup);
 							}
-							activity.Group = dictionary[groupName.ToLower()];
+							activity.Group = subjectGroups[groupName.ToLower()];
 						}
 						string description;
 						// Description is "Where: <location>" plus a newline and the body when both
@@ -296,10 +296,10 @@ public static class OutlookCalendarImporter
 						{
 							// Timed items are clipped to the range, e.g. 08:00–10:00 with from at
 							// 09:00 becomes 09:00–10:00.
-							activity.StartTime = ((from > dateTime) ? from : dateTime);
-							activity.EndTime = ((to < dateTime2) ? to : dateTime2);
+							activity.StartTime = ((from > start) ? from : start);
+							activity.EndTime = ((to < end) ? to : end);
 						}
-						list.Add(activity);
+						activities.Add(activity);
 					}
 					// Each item is released before fetching the next, so only one appointment
 					// object is held at a time.
@@ -312,7 +312,7 @@ public static class OutlookCalendarImporter
 			}
 			Marshal.ReleaseComObject(outlookNamespace);
 			Marshal.ReleaseComObject(session);
-			return list.ToArray();
+			return activities.ToArray();
 		}
 		finally
 		{
