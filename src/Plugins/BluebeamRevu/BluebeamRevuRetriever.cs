@@ -15,8 +15,8 @@ namespace Plugins.BluebeamRevu;
 [DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.Immutable)]
 public class BluebeamRevuRetriever : DocumentRetreiverBase
 {
-    private readonly Dictionary<int, DateTime> _dbFileVersionMap = new();
-    private readonly Dictionary<int, IReadOnlyDictionary<string, RevuDocument>> _dbMap = new();
+    private readonly Dictionary<int, DateTime> _recentFileWriteTimes = new();
+    private readonly Dictionary<int, IReadOnlyDictionary<string, RevuDocument>> _recentDocuments = new();
 
     protected override bool CheckForProcess(ApplicationInfo application)
     {
@@ -48,11 +48,11 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
 
             // Refreshes this version's cache before the lookup so a newly opened file is found.
             UpdateCacheEntry(application.ProductMajorPart!.Value);
-            var doc = _dbMap.GetValueOrDefault(application.ProductMajorPart!.Value)
+            var doc = _recentDocuments.GetValueOrDefault(application.ProductMajorPart!.Value)
                 ?.GetValueOrDefault(searchName.TrimEnd('+'));
             if (doc == null)
             {
-                ApplicationLog.WriteInfo("Not found: " + searchName + " in recent documents", Array.Empty<object>());
+                ApplicationLog.WriteInfo("Not found: " + searchName + " in recent documents");
                 return null;
             }
 
@@ -81,15 +81,15 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
 
     private void UpdateCacheEntry(int majorProductVersion)
     {
-        var docCacheFile = new FileInfo(GetDocumentXmlPath(majorProductVersion));
-        if (docCacheFile.Exists == false)
+        var recentFile = new FileInfo(GetRecentFilePath(majorProductVersion));
+        if (recentFile.Exists == false)
         {
-            if (_dbMap.ContainsKey(majorProductVersion) == false)
+            if (_recentDocuments.ContainsKey(majorProductVersion) == false)
             {
-                ApplicationLog.WriteError("Could not find recent documents XML file. Tried: " + docCacheFile.FullName + ".", Array.Empty<object>());
+                ApplicationLog.WriteError("Could not find recent documents XML file. Tried: " + recentFile.FullName + ".");
                 // Caches an empty map so the missing file is logged once per version rather than
                 // on every title check.
-                _dbMap.Add(majorProductVersion, ReadOnlyDictionary<string, RevuDocument>.Empty);
+                _recentDocuments.Add(majorProductVersion, ReadOnlyDictionary<string, RevuDocument>.Empty);
             }
 
             return;
@@ -97,8 +97,8 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
 
         // Rereads the list only when its last write time changes; a cached entry from the
         // missing-file branch is replaced once the file appears.
-        if (_dbMap.GetValueOrDefault(majorProductVersion) is not null &&
-            docCacheFile.LastWriteTimeUtc == _dbFileVersionMap.GetValueOrDefault(majorProductVersion))
+        if (_recentDocuments.GetValueOrDefault(majorProductVersion) is not null &&
+            recentFile.LastWriteTimeUtc == _recentFileWriteTimes.GetValueOrDefault(majorProductVersion))
         {
             // all good, database in cache is still good
             return;
@@ -106,19 +106,19 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
 
         // Keyed by file name without extension, keeping only the newest entry per name, so two
         // files with the same name in different folders collapse to the latest one.
-        _dbMap[majorProductVersion] = GetBluebeamRecentXmlContent(docCacheFile)
+        _recentDocuments[majorProductVersion] = ReadRecentDocuments(recentFile)
             .Select(doc => new { KeyName = Path.GetFileNameWithoutExtension(doc.FileName), Doc = doc })
             .GroupBy(x => x.KeyName)
-            .Select(x => x.OrderByDescending(v => v.Doc.LastWriteUtc).First())
+            .Select(x => x.OrderByDescending(v => v.Doc.LastAccessTimeUtc).First())
             .ToDictionary(x => x.KeyName, x => x.Doc);
-        _dbFileVersionMap[majorProductVersion] = docCacheFile.LastWriteTimeUtc;
+        _recentFileWriteTimes[majorProductVersion] = recentFile.LastWriteTimeUtc;
     }
 
-    private RevuDocument[] GetBluebeamRecentXmlContent(FileInfo docCacheFile)
+    private RevuDocument[] ReadRecentDocuments(FileInfo recentFile)
     {
         try
         {
-            using var fileStream = docCacheFile.OpenRead();
+            using var fileStream = recentFile.OpenRead();
             using var binaryReader = new BinaryReader(fileStream, Encoding.UTF8);
             return DocumentReader.ReadAll(binaryReader);
         }
@@ -126,7 +126,7 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
         {
             // A truncated or unreadable file yields an empty list, so the cache holds no documents
             // until the file's write time changes.
-            ApplicationLog.WriteError("Failed to load recent documents from " + docCacheFile.FullName + ": {0}", ex);
+            ApplicationLog.WriteError("Failed to load recent documents from " + recentFile.FullName + ": {0}", ex);
             return [];
         }
     }
@@ -141,7 +141,7 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
         };
     }
 
-    private string GetDocumentXmlPath(int majorProductVersion)
+    private string GetRecentFilePath(int majorProductVersion)
     {
         var localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         return Path.Combine(Path.Combine(localAppDataPath, $"Bluebeam Software\\Revu\\{majorProductVersion}"),

@@ -62,7 +62,7 @@ public class CustomTitlePlugin : IDisposable
 
             // An old file whose text equals the default resource holds no user edits, so it is
             // deleted rather than moved.
-            var oldIsDefault = File.ReadAllText(oldFile) == Resource.LocalizedText;
+            var oldIsDefault = File.ReadAllText(oldFile) == Resource.DefaultTitleRewriteRules;
 
             if (oldIsDefault)
             {
@@ -77,7 +77,7 @@ public class CustomTitlePlugin : IDisposable
                 // When both files exist, the old one replaces the new one only if the new one
                 // still holds the default text; a customized new file is kept and the old file
                 // stays where it is.
-                var newFileIsDefault = File.ReadAllText(newFile) == Resource.LocalizedText;
+                var newFileIsDefault = File.ReadAllText(newFile) == Resource.DefaultTitleRewriteRules;
 
                 if (newFileIsDefault)
                 {
@@ -103,7 +103,7 @@ public class CustomTitlePlugin : IDisposable
                 // The rules directory may not exist yet on first run, and writing the file would
                 // fail without it.
                 CreateDirectoryIfNotExists(rulesFilePath);
-                File.WriteAllText(rulesFilePath, Resource.LocalizedText);
+                File.WriteAllText(rulesFilePath, Resource.DefaultTitleRewriteRules);
                 ApplicationLog.WriteInfo("Created rules file {0}", rulesFilePath);
             }
         }

@@ -97,7 +97,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
                     if (rule.TitleReplacement != null)
                     {
                         // If the pattern does not match the title, this rule is skipped.
-                        if (!TryExecute(application.WindowTitle, rule.TitlePattern, rule.TitleReplacement, out var replacedValue))
+                        if (!TryReplace(application.WindowTitle, rule.TitlePattern, rule.TitleReplacement, out var replacedValue))
                             continue;
 
                         name = replacedValue;
@@ -126,7 +126,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
                         {
                             // If the title rule matched but the document replacement does not, the
                             // whole rule is still skipped.
-                            if (!TryExecute(application.WindowTitle, rule.DocumentPattern, rule.DocumentReplacement, out var documentMatchResult))
+                            if (!TryReplace(application.WindowTitle, rule.DocumentPattern, rule.DocumentReplacement, out var documentMatchResult))
                                 continue;
 
                             docName = documentMatchResult;
@@ -191,7 +191,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
         return null;
     }
 
-    private bool TryExecute(string handleTitle, string sourceStr, string devStr, out string? result)
+    private bool TryReplace(string title, string pattern, string replacement, out string? result)
     {
         int replacementCounter = 0;
         // Regex.Replace returns the input unchanged when nothing matches, so the counter is what
@@ -200,9 +200,9 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
         MatchEvaluator evaluator = match =>
         {
             replacementCounter++;
-            return match.Result(devStr);
+            return match.Result(replacement);
         };
-        result = Regex.Replace(handleTitle, sourceStr, evaluator);
+        result = Regex.Replace(title, pattern, evaluator);
         return replacementCounter > 0;
     }
 
@@ -225,7 +225,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
             fileWatcher = new CustomTitleFileWatcher(LocalRulesFilePath);
             fileWatcher.Start();
 
-            fileWatcher.Changed += DoReload_FileWatcher;
+            fileWatcher.Changed += OnRulesFileChanged;
         }
         catch (Exception e)
         {
@@ -238,12 +238,12 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
         if (fileWatcher != null)
         {
             fileWatcher.Stop();
-            fileWatcher.Changed -= DoReload_FileWatcher;
+            fileWatcher.Changed -= OnRulesFileChanged;
             fileWatcher = null;
         }
     }
 
-    private void DoReload_FileWatcher(object? sender, EventArgs e)
+    private void OnRulesFileChanged(object? sender, EventArgs e)
     {
         lock (_loadRulesLockObj)
         {
@@ -277,7 +277,7 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
             var ruleLines = rulesFileContent.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
                 .Where(r => r.StartsWith("#") == false && r.IndexOfAny(new[] { '|' }) > 0);
 
-            var rules = ruleLines.Select(r =>
+            return ruleLines.Select(r =>
             {
                 // The columns are: 0 process, 1 title pattern, 2 document pattern, 5 document
                 // replacement, 6 title replacement. Columns 3 and 4 are not read.
@@ -292,8 +292,6 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
                     DocumentReplacement = GetRuleField(ruleColumns, 5)
                 };
             }).ToArray();
-
-            return rules;
         }
         catch (Exception ex)
         {
@@ -304,13 +302,13 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
         }
     }
 
-    internal static string? GetRuleField(string[] arr, int index)
+    internal static string? GetRuleField(string[] columns, int index)
     {
         // A column that is missing, or blank after trimming, is treated as null.
-        if (arr.Length <= index)
+        if (columns.Length <= index)
             return null;
 
-        var cell = arr[index];
+        var cell = columns[index];
 
         cell = cell?.Trim();
         if (!string.IsNullOrEmpty(cell))

@@ -47,9 +47,9 @@ namespace Plugins.CustomTitle {
       }
     }
     
-    internal static string LocalizedText {
+    internal static string DefaultTitleRewriteRules {
       get {
-        return ResourceManager.GetString("AutomaticDestinationsPath", resourceCulture);
+        return ResourceManager.GetString("DefaultTitleRewriteRules", resourceCulture);
       }
     }
   }

@@ -16,7 +16,7 @@ public partial class DocumentSocketServer
     /// Starts the WebSocket server that the browser extension sends its titles to, and starts it again
     /// on a later call when it is not listening, for example because the port was taken.
     /// </summary>
-    private void UpdateTitles()
+    private void StartListening()
     {
         lock (this)
         {

@@ -28,15 +28,15 @@ public partial class DocumentSocketServer
         DocumentCacheById = new LruCache<int?, BrowserMessage>(capacity, slidingExpiration, capacity);
         DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(capacity, slidingExpiration, capacity);
 
-        UpdateTitles();
+        StartListening();
 
-        Timer tm = new Timer
+        Timer timer = new Timer
         {
             AutoReset = true,
             Interval = 10 * 1000 // Interval specified in miliseconds
         };
-        tm.Elapsed += (sender, e) => UpdateTitles();
-        tm.Start();
+        timer.Elapsed += (sender, e) => StartListening();
+        timer.Start();
     }
 
     public static DocumentInfo GetDocument(string processName, int? processId)
