@@ -109,7 +109,7 @@ public class BluebeamRevuRetriever : DocumentRetreiverBase
         _recentDocuments[majorProductVersion] = ReadRecentDocuments(recentFile)
             .Select(doc => new { KeyName = Path.GetFileNameWithoutExtension(doc.FileName), Doc = doc })
             .GroupBy(x => x.KeyName)
-            .Select(x => x.OrderByDescending(v => v.Doc.LastAccessTimeUtc).First())
+            .Select(x => x.OrderByDescending(v => v.Doc.LastWriteUtc).First())
             .ToDictionary(x => x.KeyName, x => x.Doc);
         _recentFileWriteTimes[majorProductVersion] = recentFile.LastWriteTimeUtc;
     }

@@ -21,16 +21,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
-        private readonly Office365CalendarService _office365CalendarService;
+        private readonly Office365CalendarService _office365CalenderService;
         private readonly IPE _iIpe;
         private readonly GlobalAppSettings _globalAppSettings;
 
         public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials,
-            Office365CalendarService office365CalendarService, IPE iIpe, GlobalAppSettings globalAppSettings)
+            Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
-            _office365CalendarService = office365CalendarService;
+            _office365CalenderService = office365CalenderService;
             _iIpe = iIpe;
             _globalAppSettings = globalAppSettings;
         }
@@ -44,7 +44,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 // Yield keeps this lazy: the calendar service is not queried until the caller
                 // enumerates, and a failure surfaces during enumeration rather than at the call.
                 foreach (var activity in GetEvents(timeline, day.AsStartDateTime(_globalAppSettings.LocalDayStartTime),
-                    day.AsEndDateTime(_globalAppSettings.LocalDayStartTime), _timelineEntityFactory, _credentials, _office365CalendarService, _iIpe, _globalAppSettings))
+                    day.AsEndDateTime(_globalAppSettings.LocalDayStartTime), _timelineEntityFactory, _credentials, _office365CalenderService, _iIpe, _globalAppSettings))
                     yield return activity;
             }
         }
@@ -54,13 +54,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// that the timeline saved loaded before the token is checked.
         /// </summary>
         internal static Activity[] GetEvents(Timeline timeline, DateTime from, DateTime to, ITimelineEntityFactory timelineEntityFactory,
-            Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE iIpe, GlobalAppSettings globalAppSettings)
+            Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
         {
             var exchangeTimeline = timeline.GetPluginTimeline<ExchangeCalendarTimeline>();
             if (exchangeTimeline.AccessToken != null)
                 credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
             return ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => timelineEntityFactory.Create<Group>(timeline),
-                () => timelineEntityFactory.Create<Activity>(timeline), from, to, office365CalendarService, iIpe.Decrypt, globalAppSettings.LocalDayStartTime);
+                () => timelineEntityFactory.Create<Activity>(timeline), from, to, office365CalenderService, iIpe.Decrypt, globalAppSettings.LocalDayStartTime);
         }
     }
 }

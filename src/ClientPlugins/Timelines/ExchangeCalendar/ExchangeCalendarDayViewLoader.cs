@@ -18,16 +18,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
-        private readonly Office365CalendarService _office365CalendarService;
+        private readonly Office365CalendarService _office365CalenderService;
         private readonly IPE _iIpe;
         private readonly GlobalAppSettings _globalAppSettings;
 
         public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials,
-            Office365CalendarService office365CalendarService, IPE iIpe, GlobalAppSettings globalAppSettings)
+            Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
-            _office365CalendarService = office365CalendarService;
+            _office365CalenderService = office365CalenderService;
             _iIpe = iIpe;
             _globalAppSettings = globalAppSettings;
         }
@@ -51,7 +51,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                         // The day start setting is passed along as in the activity fetcher.
                         activities.AddRange(ExchangeCalendarActivityFetcher.GetEvents(timeline, fromLocalTime, toLocalTime, _timelineEntityFactory,
-                            _credentials, _office365CalendarService, _iIpe, _globalAppSettings));
+                            _credentials, _office365CalenderService, _iIpe, _globalAppSettings));
 
                         // The result carries no folders and null for the last argument; the events
                         // are copied into an array here.

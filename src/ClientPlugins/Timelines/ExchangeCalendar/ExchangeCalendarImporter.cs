@@ -29,7 +29,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// path, even if it also holds an access token. Throws when neither path applies.
         /// </summary>
         public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Group> getNewGroup, Func<Activity> getNewActivity,
-            DateTime from, DateTime to, Office365CalendarService office365CalendarService,
+            DateTime from, DateTime to, Office365CalendarService office365CalenderService,
             Func<string, string> decryptPassword, TimeSpan dayStartShift)
         {
             if (timeline.Properties.TryGetValue("UserName", out var userName))
@@ -46,11 +46,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             if (timeline.AccessToken is not null)
             {
-                var calendarsWithItemsTask = office365CalendarService.GetSelectedCalendarsWithItems(
+                var calendarsWithItemsTask = office365CalenderService.GetSelectedCalendarsWithItems(
                     from.AddDays(-1), to.AddDays(1), timeline).ToArrayAsync();
                 // Blocks on the async enumeration with .Result, because the method is synchronous.
                 var calendarsWithItems = calendarsWithItemsTask.Result;
-                var timezoneSetting = office365CalendarService.GetTimezoneSetting(timeline).Result;
+                var timezoneSetting = office365CalenderService.GetTimezoneSetting(timeline).Result;
                 // When no calendars are selected, every item goes into the single legacy-style
                 // group and calendar names are not shown.
                 return GetActivities(getNewActivity, getNewGroup, calendarsWithItems, from, to,

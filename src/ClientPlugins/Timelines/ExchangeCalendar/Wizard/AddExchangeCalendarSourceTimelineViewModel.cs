@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly ITimelineFactory timelineFactory;
         private readonly Office365Authentication authentication;
         private readonly Office365Credentials credentials;
-        readonly Office365CalendarService office365CalendarService;
+        readonly Office365CalendarService office365CalenderService;
 
         private bool shouldRefreshToken;
         private CancellationTokenSource cancellationTokenSource;
@@ -56,12 +56,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 OnPropertyChanged("Title");
             }
         }
-        public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalendarService)
+        public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService)
         {
             this.timelineFactory = timelineFactory;
             this.credentials = credentials;
             this.authentication = authentication;
-            this.office365CalendarService=office365CalendarService;
+            this.office365CalenderService=office365CalenderService;
             base.Name = Translation.Current["Exchange timeline"];
             Title = Translation.Current["Exchange timeline"];
             UpdateInterval = "30";
@@ -152,7 +152,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         {
             var editedTimeline = (ExchangeCalendarTimeline)State.EditedTimeline;
 
-            var calendarList = await office365CalendarService.GetCalendarViewModelItems();
+            var calendarList = await office365CalenderService.GetCalendarViewModelItems();
 
             CalendarList = calendarList;
             if (editedTimeline?.SelectedCalendars != null)
