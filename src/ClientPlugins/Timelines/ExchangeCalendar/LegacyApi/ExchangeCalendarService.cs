@@ -14,9 +14,9 @@ public class ExchangeCalendarService
         var address = new Uri(Environment.GetEnvironmentVariable("EXCHANGE_EWS_ADDRESS") ?? @"https://legacy.ews.outlook.com/EWS/Exchange.asmx");
         // Basic credentials are sent only over HTTPS transport security.
         var binding = new BasicHttpBinding { Security = { Mode = BasicHttpSecurityMode.Transport, Transport = { ClientCredentialType = HttpClientCredentialType.Basic } } };
-        var epa = new EndpointAddress(address);
+        var endpointAddress = new EndpointAddress(address);
         // Closed when the call returns, so its channel is not left open.
-        using var client = new ExchangeServicePortTypeClient(binding, epa);
+        using var client = new ExchangeServicePortTypeClient(binding, endpointAddress);
 
         client.ClientCredentials.UserName.UserName = username;
         client.ClientCredentials.UserName.Password = password;
